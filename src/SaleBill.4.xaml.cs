@@ -1,0 +1,16 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using MeldeNor;
+using CorridorService.Protos;
+using Color = Microsoft.Maui.Graphics.Color;
+using Grid = Microsoft.Maui.Controls.Grid;
+
+namespace SelbeZo;
+
+public partial class SaleBill : ContentPage
+{
+	private sealed partial class bn
+    {
+
+    }
+}

@@ -1,0 +1,20 @@
+using AuthGrpc;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Layouts;
+using WholeSaleDistribution.Services;
+
+namespace SelbeZo;
+
+[global::Microsoft.Maui.Controls.Xaml.XamlFilePath("SaleBill.xaml")]
+public partial class SaleBill : ContentPage
+{
+	/// <summary>
+	/// Page is built from SaleBill.xaml, so controls exist only after InitializeComponent.
+	/// </summary>
+	public SaleBill()
+	{
+		// Must run before any named XAML element is touched, or fields are null.
+		InitializeComponent();
+	}
+}
