@@ -406,8 +406,8 @@ public partial class AddSite: ContentView
             Load = false;
             return;
         }
-        // In edit mode the site id is kept in editTS.Gid. GetDistance later replaces editTS with
-        // the depot's id when saving.
+        // In edit mode the site id is kept in editTS.Gid until the save reads it; GetDistance then
+        // replaces editTS with the depot's id.
         editTS = new Model.Tabsite();
         editTS.Gid = list.Siteid;
         txtCust.Text = ts.Name;
@@ -452,10 +452,11 @@ public partial class AddSite: ContentView
         var rs = new Model.Result();
         try
         {
+            int siteId = edit ? editTS.Gid : 0;
             var distance = await GetDistance(latitude, longitude);
             var ts = new Model.Tabsite
             {
-                Id = editTS.Id,
+                Id = siteId,
                 Date = System.DateTime.Now.ToString("dd-MMM-yyyy").ToUpper(),
                 Mob = _signalRHub._userId.Mob,
                 Name = txtCust.Text,

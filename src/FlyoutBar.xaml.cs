@@ -25,6 +25,7 @@ namespace SelbeZo
         public void con()
         {
             txtName.Text = _signalRHub._userId.UserName;
+            _signalRHub.Closed += _signalRHub_Closed;
         }
 
         private async void _signalRHub_Closed(string obj)
@@ -55,7 +56,7 @@ namespace SelbeZo
         }
         private void DashBoardTapped(object sender, EventArgs e)
         {
-            Detail = new NavigationPage(new DashBoard());
+            Detail = new NavigationPage(new DashBoard() { _signalRHub = _signalRHub });
         }
         /// <summary>
         /// Checks the page on top of the stack, not the root, so a SaleBill pushed over another

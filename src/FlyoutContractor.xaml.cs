@@ -75,7 +75,9 @@ namespace SelbeZo
                 _signalRHub = _signalRHub,
             };
             var dashboard = new DashBoard();
+            dashboard._signalRHub = this._signalRHub;
             flyoutBar._signalRHub = this._signalRHub;
+            flyoutBar.con();
             flyoutBar.Detail = new NavigationPage(dashboard);
             Application.Current.MainPage = flyoutBar;
 

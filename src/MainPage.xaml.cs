@@ -142,12 +142,11 @@ public partial class MainPage : ContentPage
             txtPw.Text = "";
             try
             {
-                OpenFlyout();
-
                 user.Password = "";
                 user.Id = _signalRHub._userId.Id;
 
                 _signalRHub._userId = user;
+                OpenFlyout();
                 _signalRHub.Updateuser();
             }
             catch (Exception ex)

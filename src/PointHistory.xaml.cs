@@ -40,16 +40,13 @@ public partial class PointHistory : ContentPage
 
         ledger1= new ObservableCollection<Ledger>();
         ledger2= new ObservableCollection<Ledger>();        
+        // Assigned before the binding context, so the list's threshold binding picks it up.
+        LoadMoreCommand = new Command(LoadMore);
 
         BindingContext = this;
         // Refresh is not awaited, so the constructor returns before the balance and entries
         // arrive.
         Refresh();
-
-        // LoadMoreCommand is assigned after Refresh has already been started, but the XAML bound
-        // it at InitializeComponent, and this class raises no change notice for it, so the binding
-        // may never pick the command up.
-        LoadMoreCommand = new Command(LoadMore);
     }
     
     void LoadMore()
@@ -88,12 +85,6 @@ public partial class PointHistory : ContentPage
             await DisplayAlert("Warning", ex.ToString(), "Ok");
             return;
         }
-
-        //only for testing
-        lg.Add(new Ledger() { Date = "22-02-2025", Refid = "25426", Value = 500, Bal = 500, Narr = "Points Credited on Order." });
-        lg.Add(new Ledger() { Date = "22-02-2025", Refid = "25426", Value = 200, Bal = 700, Narr = "Points Credited on Order." });
-        lg.Add(new Ledger() { Date = "22-02-2025", Refid = "25426", Value = -400, Bal = 300, Narr = "Points Debited on Scheme." });
-        //only for testing
 
         foreach (var lt in lg)                    
             ledger1.Add(lt);                    

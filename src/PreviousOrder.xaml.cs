@@ -22,6 +22,7 @@ public partial class PreviousOrder : ContentPage
 
         ledger1 = new ObservableCollection<Model.Preorderlist>();
         ledger2 = new ObservableCollection<Model.Preorderlist>();
+        LoadMoreCommand = new Command(LoadMore);
         BindingContext = this;
 
         var today = DateTime.Now;
@@ -29,8 +30,6 @@ public partial class PreviousOrder : ContentPage
         var dateTime = today.AddDays(-7);
         dtpFrom.Date = dateTime;
         Refresh();
-
-        LoadMoreCommand = new Command(LoadMore);
     }
     private void OnBackClicked()
     {
@@ -42,6 +41,9 @@ public partial class PreviousOrder : ContentPage
     {
         pnlSaleBill.IsVisible = true;
         pnlPreOrder.IsVisible = false;
+        Cvsalebill.Orderid = ol.Orderid.ToString();
+        Cvsalebill.Sitename = ol.Sitename;
+        Cvsalebill.Amount = ol.Amount;
         Cvsalebill.LoadBill(ol.Orderid.ToString());
     }
     void LoadMore()
@@ -78,7 +80,7 @@ public partial class PreviousOrder : ContentPage
         try
         {
             // Dates go as dd-MMM-yyyy in invariant culture, upper-cased, e.g. 05-MAR-2024.
-            orders = await _signalRHub.GetPreorderList(dtpFrom.Date.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture).ToUpper(), dtpTo.Date.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture).ToUpper(), _signalRHub._userId.Mob);
+            orders = await _signalRHub.GetPreorderList(dtpFrom.Date.Value.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture).ToUpper(), dtpTo.Date.Value.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture).ToUpper(), _signalRHub._userId.Mob);
         }
         catch (Exception ex)
         {

@@ -1,4 +1,3 @@
-using SelbeZo.Conn;
 using SelbeZo.Model;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Shapes;
@@ -250,6 +249,7 @@ public partial class SaleBill : ContentPage
 	private async void btnProceedtopay_Clicked(object sender, EventArgs e)
 	{
 		await DisplayAlert("Alert", "Here I want integrate Payment Gateway.", "Ok");
+		Save();
 	}
 	private async void Save()
 	{

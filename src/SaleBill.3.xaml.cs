@@ -1,4 +1,3 @@
-using NextECart.Source.frontend.Delivery;
 
 namespace SelbeZo;
 

@@ -1,7 +1,5 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using MeldeNor;
-using CorridorService.Protos;
 using Color = Microsoft.Maui.Graphics.Color;
 using Grid = Microsoft.Maui.Controls.Grid;
 

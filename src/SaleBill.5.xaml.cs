@@ -1,5 +1,3 @@
-using ECart.Web.Model;
-using ECart.Web.Web;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Text.Json;
 using Microsoft.Maui.Graphics.Text;

@@ -5,7 +5,6 @@ using Microsoft.Maui.Graphics;
 
 namespace SelbeZo;
 
-[XamlFilePath("SaleBill.xaml")]
 public partial class SaleBill : ContentPage
 {
     private sealed partial class BillHelper

@@ -1,12 +1,9 @@
-using AuthGrpc;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using WholeSaleDistribution.Services;
 
 namespace SelbeZo;
 
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePath("SaleBill.xaml")]
 public partial class SaleBill : ContentPage
 {
 	/// <summary>

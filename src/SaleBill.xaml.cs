@@ -404,16 +404,16 @@ public partial class SaleBill : ContentPage
     private void LoadMoreItems()
     {
         // The flag guards against re-entry while a page is being appended. The count check stops
-        // paging once every item is shown.
-        if (_isItemLoading || FilteredItemsList.Count >= ItemsList.Count)
+        // paging once every match of the current search is shown.
+        var matches = ItemsList.Where(bill => bill.Item?.IndexOf(_searchItem, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+        if (_isItemLoading || FilteredItemsList.Count >= matches.Count)
             return;
 
         _isItemLoading = true;
 
-        // The next page starts at the current count of FilteredItemsList, so this assumes that
-        // list is an unfiltered prefix of ItemsList. It holds after RefreshItems, which loads the
-        // first 50, but not after a search has replaced the list with matches.
-        var newItems = ItemsList.Skip(FilteredItemsList.Count).Take(20);
+        // The next page starts at the current count of FilteredItemsList, which is a prefix of the
+        // matches: the first 50 after RefreshItems, the first 20 after a search.
+        var newItems = matches.Skip(FilteredItemsList.Count).Take(20);
 
         foreach (var item in newItems)
         {

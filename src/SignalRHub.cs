@@ -33,7 +33,7 @@ public class SignalRHub
 
     private async Task<bool> InitializeInternal()
     {
-        string url = $"https://orderhub.example/chat";
+        string url = Environment.GetEnvironmentVariable("ORDERHUB_URL") ?? "https://orderhub.example/chat";
 
         _hubConnection = new HubConnectionBuilder()
             .WithUrl(url)

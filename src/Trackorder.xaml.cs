@@ -55,7 +55,7 @@ public partial class Trackorder : ContentPage
 		OrderList = new ObservableCollection<Orderlist>();
 
         // The page subscribes to live order updates for its whole life and never unsubscribes.
-        // Every pushed order is drawn on the tracking panel, whatever order is shown there.
+        // A pushed order is drawn on the tracking panel only when it is the order shown there.
         _signalRHub.OnUpdateOrder += Updatestatus;
         btnTrack = new Command<Orderlist>(btnTrack_Clicked);
         // Bindings in the item template reach btnTrack through the CollectionView's
@@ -103,6 +103,8 @@ public partial class Trackorder : ContentPage
     }
     private void Updatestatus(Orderlist ol)
     {
+        if (ol.Orderid.ToString() != Orderid)
+            return;
         // Stage index from the server: 0 = placed, 1 = confirmed, 2 = packed and dispatched, 3 =
         // delivered. Each block repaints all four stages, so moving back to a lower status also
         // clears later stages. A value outside 0–3 leaves the display unchanged, and a non-numeric

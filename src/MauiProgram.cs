@@ -1,0 +1,11 @@
+namespace SelbeZo;
+
+public static class MauiProgram
+{
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder.UseMauiApp<App>();
+        return builder.Build();
+    }
+}

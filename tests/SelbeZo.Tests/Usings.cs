@@ -1,0 +1,2 @@
+global using Microsoft.Maui.Controls;
+global using Microsoft.Maui.Graphics;
