@@ -365,6 +365,8 @@ public partial class AddSite: ContentView
             var location = locations?.FirstOrDefault();
             if (location != null)
             {
+                latitude = location.Latitude;
+                longitude = location.Longitude;
                 myMap.MoveToRegion(MapSpan.FromCenterAndRadius(location, Distance.FromMiles(1)));
                 var pin = new Pin { Label = query, Location = location };
                 myMap.Pins.Clear();

@@ -1,0 +1,44 @@
+using Xunit;
+
+namespace SelbeZo.Tests;
+
+public class WalletTests : AppTest
+{
+    [Fact]
+    public void PointHistoryShowsTheServersLedgerAndPages()
+    {
+        SignIn();
+        var screen = Do("tap Wallet");
+        Assert.Contains("(in FlyoutContractor)", screen);
+        Assert.Contains("\"Wallet\": Ramesh Patil |", screen);
+        screen = Do("tap Point History");
+        Assert.Contains("Total Points:\n2,600.00", screen);
+        Assert.Contains("HistoryView: 50 items", screen);
+        screen = Do("scroll HistoryView");
+        Assert.Contains("HistoryView: 60 items", screen);
+        Assert.Contains("SCH-05 | ", screen);
+        Assert.DoesNotContain("25426", screen);
+    }
+
+    [Fact]
+    public void BackToBillKeepsTheUserAndTheConnection()
+    {
+        SignIn();
+        Do("tap Wallet");
+        var screen = Do("tap Back to Bill");
+        Assert.Contains("(in FlyoutBar)", screen);
+        Assert.Contains("\"Menu\": Ramesh Patil |", screen);
+        Assert.Contains("OrderListView: 3 items", Do("tap Track Order"));
+    }
+
+    [Fact]
+    public async Task TheConnectionLabelReconnects()
+    {
+        SignIn();
+        Do("tap Wallet");
+        await Post("/shutdown");
+        Phone.WaitIdle();
+        Assert.Contains("| Connected |", Do("tap txtConnection"));
+        Assert.Contains("OrderListView: 3 items", Do("tap Back to Bill", "tap Track Order"));
+    }
+}
