@@ -10,7 +10,7 @@ public class TrackTests : AppTest
         .Select(p => Do("look " + p)).Select(look => look.Contains(Green) ? "done" : look.Contains(Grey) ? "open" : "?").ToArray();
 
     [Fact]
-    public void TrackShowsTheStagesAndRepaintsLive()
+    public async Task TrackShowsTheStagesAndRepaintsLive()
     {
         SignIn();
         var screen = Do("tap Track Order");
@@ -19,11 +19,11 @@ public class TrackTests : AppTest
         Do("item OrderListView 1 Track");
         Assert.Equal(new[] { "done", "open", "open", "open" }, Points());
 
-        Post("/orders/2005/status/1").Wait();
+        await Post("/orders/2005/status/1");
         Assert.True(Phone.WaitFor(s => s.Contains("Order Confirmed.") && Do("look Point2").Contains(Green)));
         Assert.Equal(new[] { "done", "done", "open", "open" }, Points());
 
-        Post("/orders/2003/status/3").Wait();                 // another order: the one shown stays
+        await Post("/orders/2003/status/3");                 // another order: the one shown stays
         Phone.WaitIdle();
         Assert.Equal(new[] { "done", "done", "open", "open" }, Points());
 
@@ -33,7 +33,7 @@ public class TrackTests : AppTest
     }
 
     [Fact]
-    public void EachStatusPaintsItsStages()
+    public async Task EachStatusPaintsItsStages()
     {
         SignIn();
         Do("tap Track Order", "item OrderListView 1 Track");
@@ -46,7 +46,7 @@ public class TrackTests : AppTest
         };
         for (int status = 3; status >= 0; status--)
         {
-            Post($"/orders/2005/status/{status}").Wait();
+            await Post($"/orders/2005/status/{status}");
             Assert.True(Phone.WaitFor(_ => Points().SequenceEqual(expected[3 - status])), $"status {status}");
         }
         var times = Do("look txttm4");
