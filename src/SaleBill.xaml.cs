@@ -310,8 +310,7 @@ public partial class SaleBill : ContentPage
                 // FilteredItemsList is bound to the view.
                 await Task.Run(() =>
                 {
-                    var filtered = ItemsList
-                       .Where(bill => bill.Item?.IndexOf(_searchItem, StringComparison.OrdinalIgnoreCase) >= 0);
+                    var filtered = SearchMatches();
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         FilteredItemsList.Clear();
@@ -401,11 +400,15 @@ public partial class SaleBill : ContentPage
         }
     }
 
+    // The items whose name holds the search text; an empty search matches every named item.
+    private IEnumerable<Itemlist> SearchMatches() => ItemsList
+                       .Where(bill => bill.Item?.IndexOf(_searchItem, StringComparison.OrdinalIgnoreCase) >= 0);
+
     private void LoadMoreItems()
     {
         // The flag guards against re-entry while a page is being appended. The count check stops
         // paging once every match of the current search is shown.
-        var matches = ItemsList.Where(bill => bill.Item?.IndexOf(_searchItem, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+        var matches = SearchMatches().ToList();
         if (_isItemLoading || FilteredItemsList.Count >= matches.Count)
             return;
 

@@ -247,8 +247,7 @@ public class ChatHub(Store store) : Hub
         lock (store.Sync)
         {
             decimal bal = 0;
-            return store.Ledger.Where(e => e.Mob == mob && string.Equals(e.Typ, typ, StringComparison.OrdinalIgnoreCase))
-                .OrderBy(e => e.Date)
+            return Entries(typ, mob).OrderBy(e => e.Date)
                 .Select(e => new Ledger { Date = e.Date.ToString("dd-MM-yyyy", Inv), Refid = e.Refid, Value = e.Value, Bal = bal += e.Value, Narr = e.Narr })
                 .ToList();
         }
@@ -257,6 +256,9 @@ public class ChatHub(Store store) : Hub
     public decimal GetLedgerBal(string typ, string mob)
     {
         lock (store.Sync)
-            return store.Ledger.Where(e => e.Mob == mob && string.Equals(e.Typ, typ, StringComparison.OrdinalIgnoreCase)).Sum(e => e.Value);
+            return Entries(typ, mob).Sum(e => e.Value);
     }
+
+    IEnumerable<LedgerEntry> Entries(string typ, string mob) =>
+        store.Ledger.Where(e => e.Mob == mob && string.Equals(e.Typ, typ, StringComparison.OrdinalIgnoreCase));
 }
