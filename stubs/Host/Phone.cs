@@ -323,6 +323,8 @@ public sealed partial class Phone : IDisposable
         public Window? Window { get; set; }
         public IMauiContext? Context { get; set; }
         public readonly HashSet<SignalRHub> Hubs = new(ReferenceEqualityComparer.Instance);
+        // The pages' own timers (the item search's debounce): while one is counting down, the app is busy.
+        public readonly HashSet<System.Timers.Timer> Timers = new(ReferenceEqualityComparer.Instance);
         public readonly System.Runtime.CompilerServices.ConditionalWeakTable<ItemsView, RowCache> Rows = new();
     }
 
@@ -463,6 +465,9 @@ public sealed partial class Phone : IDisposable
         foreach (var hub in s.Hubs)
             if (HubBusy(hub))
                 return true;
+        foreach (var timer in s.Timers)
+            if (timer.Enabled)
+                return true;
         return false;
     }
 
@@ -477,9 +482,11 @@ public sealed partial class Phone : IDisposable
         while (stack.Count > 0)
         {
             var e = stack.Pop();
-            foreach (var f in HubFields(e.GetType()))
+            foreach (var f in WatchedFields(e.GetType()))
                 if (f.GetValue(e) is SignalRHub hub)
                     s.Hubs.Add(hub);
+                else if (f.GetValue(e) is System.Timers.Timer timer)
+                    s.Timers.Add(timer);
             switch (e)
             {
                 case FlyoutPage fp:
@@ -511,7 +518,7 @@ public sealed partial class Phone : IDisposable
         }
     }
 
-    static FieldInfo[] HubFields(Type t)
+    static FieldInfo[] WatchedFields(Type t)
     {
         lock (s_hubFields)
         {
@@ -520,7 +527,7 @@ public sealed partial class Phone : IDisposable
                 var list = new List<FieldInfo>();
                 for (var type = t; type != null && type.Assembly == typeof(SignalRHub).Assembly; type = type.BaseType)
                     list.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => f.FieldType == typeof(SignalRHub)));
+                        .Where(f => f.FieldType == typeof(SignalRHub) || f.FieldType == typeof(System.Timers.Timer)));
                 s_hubFields[t] = fields = list.ToArray();
             }
             return fields;
