@@ -47,6 +47,7 @@ public sealed partial class Phone : IDisposable
 
     static readonly object s_oneAtATime = new();
     static Phone? s_current;
+    static bool s_handlerSet;
 
     readonly object _logLock = new();
     readonly List<string> _log = new();
@@ -72,7 +73,24 @@ public sealed partial class Phone : IDisposable
         var phone = new Phone(PhoneCulture());
         Phone? previous;
         lock (s_oneAtATime)
+        {
             previous = s_current;
+            // An exception that escapes the app on another thread (e.g. an async void still running when
+            // the app stops) is printed like one on the UI thread; the phone goes on.
+            if (!s_handlerSet)
+                System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e =>
+                {
+                    Phone? current;
+                    lock (s_oneAtATime)
+                        current = s_current;
+                    if (current != null)
+                        current.OnUnhandled(e);
+                    else
+                        Console.Error.WriteLine("!! unhandled after the app stopped: " + e.GetType().FullName + ": " + OneLine(e.Message, 300));
+                    return true;
+                });
+            s_handlerSet = true;
+        }
         // One phone at a time in a process (MAUI's statics): one left running is put away first.
         previous?.Dispose();
         lock (s_oneAtATime)
