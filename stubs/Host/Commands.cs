@@ -27,15 +27,13 @@ namespace SelbeZo.Host;
 
 public sealed partial class Phone
 {
-    const int SearchDebounceWaitMs = 650;
-
     sealed class CommandError : Exception
     {
         public CommandError(string message) : base(message) { }
     }
 
-    /// <summary>Runs one command; returns how long to wait at least before checking for idle.</summary>
-    int Execute(string line)
+    /// <summary>Runs one command.</summary>
+    void Execute(string line)
     {
         var (verb, rest) = Split(line);
         verb = verb.ToLowerInvariant();
@@ -44,39 +42,37 @@ public sealed partial class Phone
             switch (verb)
             {
                 case "screen":
-                    return 0;
+                    return;
                 case "wait":
                     if (!int.TryParse(rest, NumberStyles.Integer, CultureInfo.InvariantCulture, out var ms) || ms < 0)
                         throw new CommandError("wait needs milliseconds");
                     Thread.Sleep(ms);
-                    return 0;
+                    return;
                 case "yes":
                 case "no":
                     if (!AnswerAlert(verb == "yes"))
                         throw new CommandError("no alert is open");
-                    return 0;
+                    return;
                 case "restart":
                     Restart();
-                    return 0;
+                    return;
                 case "offline":
                     PhoneEssentials.Connectivity.Online = false;
-                    return 0;
+                    return;
                 case "online":
                     PhoneEssentials.Connectivity.Online = true;
-                    return 0;
+                    return;
             }
             var s = _session ?? throw new CommandError("the app is not running");
-            return s.Ui.Invoke(() => ExecuteOnUi(s, verb, rest), MaxWaitMs);
+            s.Ui.Invoke(() => ExecuteOnUi(s, verb, rest), MaxWaitMs);
         }
         catch (CommandError e)
         {
             Print("?? " + e.Message);
-            return 0;
         }
         catch (TimeoutException e)
         {
             Print("?? " + e.Message);
-            return 0;
         }
     }
 
@@ -87,39 +83,38 @@ public sealed partial class Phone
         return i < 0 ? (text, "") : (text[..i], text[(i + 1)..].Trim());
     }
 
-    int ExecuteOnUi(Session s, string verb, string rest)
+    void ExecuteOnUi(Session s, string verb, string rest)
     {
         try
         {
-            return verb switch
+            Action command = verb switch
             {
-                "type" => Type(s, rest),
-                "enter" => Enter(s, rest),
-                "tap" => Tap(s, rest),
-                "check" => Check(s, rest, true),
-                "uncheck" => Check(s, rest, false),
-                "pick" => Pick(s, rest),
-                "date" => Date(s, rest),
-                "search" => Search(s, rest),
-                "item" => Item(s, rest),
-                "scroll" => Scroll(s, rest),
-                "map" => TapMap(s, rest),
-                "menu" => Menu(s),
-                "back" => Back(s),
-                "look" => Look(s, rest),
+                "type" => () => Type(s, rest),
+                "enter" => () => Enter(s, rest),
+                "tap" => () => Tap(s, rest),
+                "check" => () => Check(s, rest, true),
+                "uncheck" => () => Check(s, rest, false),
+                "pick" => () => Pick(s, rest),
+                "date" => () => Date(s, rest),
+                "search" => () => Search(s, rest),
+                "item" => () => Item(s, rest),
+                "scroll" => () => Scroll(s, rest),
+                "map" => () => TapMap(s, rest),
+                "menu" => () => Menu(s),
+                "back" => () => Back(s),
+                "look" => () => Look(s, rest),
                 _ => throw new CommandError("unknown command '" + verb + "'"),
             };
+            command();
         }
         catch (CommandError e)
         {
             Print("?? " + e.Message);
-            return 0;
         }
         catch (Exception e)
         {
             // Thrown by the app's own handler: on a device the app would crash here.
             OnUnhandled(e);
-            return 0;
         }
     }
 
@@ -205,7 +200,7 @@ public sealed partial class Phone
 
     // ---- commands ----
 
-    int Type(Session s, string rest)
+    void Type(Session s, string rest)
     {
         var (name, text) = Split(rest);
         if (name.Length == 0)
@@ -217,11 +212,11 @@ public sealed partial class Phone
             case SearchBar sb:
                 CheckUsable(sb, name);
                 sb.Text = Limit(text, sb.MaxLength);
-                return SearchDebounceWaitMs;
+                return;
             case InputView iv:
                 CheckUsable(iv, name);
                 iv.Text = Limit(text, iv.MaxLength);
-                return 0;
+                return;
             default:
                 throw new CommandError($"'{name}' is a {input.GetType().Name}, not a text field");
         }
@@ -238,7 +233,7 @@ public sealed partial class Phone
     static string Limit(string text, int maxLength) =>
         maxLength >= 0 && text.Length > maxLength ? text[..maxLength] : text;
 
-    int Enter(Session s, string name)
+    void Enter(Session s, string name)
     {
         var model = BuildScreen(s);
         var input = FindNamed<Element>(s, model, name);
@@ -246,19 +241,19 @@ public sealed partial class Phone
         {
             case SearchBar sb:
                 sb.OnSearchButtonPressed();
-                return SearchDebounceWaitMs;
+                return;
             case Entry entry:
                 ((IEntry)entry).Completed();
-                return 0;
+                return;
             case Editor editor:
                 ((IEditor)editor).Completed();
-                return 0;
+                return;
             default:
                 throw new CommandError($"'{name}' is a {input.GetType().Name}, not a text field");
         }
     }
 
-    int Search(Session s, string rest)
+    void Search(Session s, string rest)
     {
         var (name, text) = Split(rest);
         var model = BuildScreen(s);
@@ -266,10 +261,9 @@ public sealed partial class Phone
         CheckUsable(sb, name);
         sb.Text = Limit(text, sb.MaxLength);
         sb.OnSearchButtonPressed();
-        return SearchDebounceWaitMs;
     }
 
-    int Tap(Session s, string target)
+    void Tap(Session s, string target)
     {
         if (target.Length == 0)
             throw new CommandError("tap NAME-or-TEXT");
@@ -289,7 +283,7 @@ public sealed partial class Phone
                     b.SendClicked();
                 else
                     ((ImageButton)button).SendClicked();
-                return 0;
+                return;
             }
         }
         // 2. any element with that name or text: a check box / radio button, or the nearest tap
@@ -309,23 +303,23 @@ public sealed partial class Phone
                 {
                     case CheckBox cb:
                         cb.IsChecked = !cb.IsChecked;
-                        return 0;
+                        return;
                     case RadioButton rb:
                         rb.IsChecked = true;
-                        return 0;
+                        return;
                     case Switch sw:
                         sw.IsToggled = !sw.IsToggled;
-                        return 0;
+                        return;
                     case Entry or Editor or SearchBar:
                         ((VisualElement)e).Focus();
-                        return 0;
+                        return;
                 }
                 if (FireNearestTap(e, hit.List))
-                    return 0;
+                    return;
                 if (hit.List is SelectableItemsView list && list.SelectionMode != SelectionMode.None && hit.Row > 0)
                 {
                     SelectRow(list, model, hit.Row);
-                    return 0;
+                    return;
                 }
             }
             throw new CommandError(matches.All(h => !Enabled(h.Element)) ? $"'{target}' is disabled" : $"'{target}' cannot be tapped");
@@ -369,7 +363,7 @@ public sealed partial class Phone
         }
     }
 
-    int Check(Session s, string name, bool value)
+    void Check(Session s, string name, bool value)
     {
         var model = BuildScreen(s);
         var hit = Ordered(model).FirstOrDefault(h => (h.Element is CheckBox or RadioButton or Switch)
@@ -397,10 +391,9 @@ public sealed partial class Phone
                 sw.IsToggled = value;
                 break;
         }
-        return 0;
     }
 
-    int Pick(Session s, string rest)
+    void Pick(Session s, string rest)
     {
         var (name, text) = Split(rest);
         var model = BuildScreen(s);
@@ -417,10 +410,9 @@ public sealed partial class Phone
         if (index < 0)
             throw new CommandError($"'{name}' has no choice '{text}'" + (picker.Items.Count == 0 ? " (it has no choices)" : " (choices: " + string.Join(", ", picker.Items) + ")"));
         picker.SelectedIndex = index;
-        return 0;
     }
 
-    int Date(Session s, string rest)
+    void Date(Session s, string rest)
     {
         var (name, text) = Split(rest);
         var model = BuildScreen(s);
@@ -430,10 +422,9 @@ public sealed partial class Phone
         if (!dp.IsEnabled)
             throw new CommandError($"'{name}' is disabled");
         dp.Date = date;
-        return 0;
     }
 
-    int Item(Session s, string rest)
+    void Item(Session s, string rest)
     {
         var (listName, more) = Split(rest);
         var (rowText, button) = Split(more);
@@ -451,7 +442,7 @@ public sealed partial class Phone
                     if (!b.IsEnabled)
                         throw new CommandError($"'{button}' is disabled");
                     b.SendClicked();
-                    return 0;
+                    return;
                 }
                 foreach (var swipe in rowHits.Select(h => h.Element).OfType<SwipeView>())
                 {
@@ -459,12 +450,12 @@ public sealed partial class Phone
                     if (si != null)
                     {
                         ((Microsoft.Maui.ISwipeItem)si).OnInvoked();
-                        return 0;
+                        return;
                     }
                 }
                 var labelled = rowHits.FirstOrDefault(h => string.Equals(VisibleText(h.Element), button, comparison) || string.Equals(NameOf(h.Element), button, comparison));
                 if (labelled != null && FireNearestTap(labelled.Element, list))
-                    return 0;
+                    return;
             }
             throw new CommandError($"row {row} of {listName} has no '{button}'");
         }
@@ -476,13 +467,13 @@ public sealed partial class Phone
                 if (!v.IsEnabled)
                     throw new CommandError($"row {row} of {listName} is disabled");
                 FireTap(tap, v);
-                return 0;
+                return;
             }
         }
         if (list is SelectableItemsView sel && sel.SelectionMode != SelectionMode.None)
         {
             SelectRow(sel, model, row);
-            return 0;
+            return;
         }
         throw new CommandError($"row {row} of {listName} has nothing to tap");
     }
@@ -501,17 +492,16 @@ public sealed partial class Phone
             throw new CommandError("the list's rows cannot be selected");
     }
 
-    int Scroll(Session s, string name)
+    void Scroll(Session s, string name)
     {
         var model = BuildScreen(s);
         var list = FindNamed<ItemsView>(s, model, name);
         if (list.RemainingItemsThreshold < 0)
-            return 0; // no threshold: scrolling to the end asks for nothing
+            return; // no threshold: scrolling to the end asks for nothing
         list.SendRemainingItemsThresholdReached();
-        return 0;
     }
 
-    int TapMap(Session s, string rest)
+    void TapMap(Session s, string rest)
     {
         var (latText, lonText) = Split(rest);
         if (!double.TryParse(latText, NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
@@ -523,32 +513,29 @@ public sealed partial class Phone
         if (!map.IsEnabled)
             throw new CommandError("the map is disabled");
         map.Clicked(new Location(lat, lon));
-        return 0;
     }
 
-    int Menu(Session s)
+    void Menu(Session s)
     {
         if (s.Window?.Page is not FlyoutPage fp)
             throw new CommandError("this page has no menu");
         fp.IsPresented = !fp.IsPresented;
-        return 0;
     }
 
-    int Back(Session s)
+    void Back(Session s)
     {
         var root = s.Window?.Page ?? throw new CommandError("no page");
         // As on Android: an open menu drawer closes first.
         if (root is FlyoutPage { IsPresented: true } fp)
         {
             fp.IsPresented = false;
-            return 0;
+            return;
         }
         if (!root.SendBackButtonPressed())
             Print("BACK not handled by the app (the phone would leave the app)");
-        return 0;
     }
 
-    int Look(Session s, string target)
+    void Look(Session s, string target)
     {
         if (target.Length == 0)
             throw new CommandError("look NAME-or-TEXT");
@@ -572,7 +559,6 @@ public sealed partial class Phone
         if (e == null)
             throw new CommandError($"no element '{target}'");
         Print("LOOK " + Details(e));
-        return 0;
     }
 
     static string Details(Element e)

@@ -86,7 +86,7 @@ public sealed partial class Phone : IDisposable
                     if (current != null)
                         current.OnUnhandled(e);
                     else
-                        Console.Error.WriteLine("!! unhandled after the app stopped: " + e.GetType().FullName + ": " + OneLine(e.Message, 300));
+                        Console.Error.WriteLine(Unhandled(e) + " (after the app stopped)");
                     return true;
                 });
             s_handlerSet = true;
@@ -98,7 +98,7 @@ public sealed partial class Phone : IDisposable
         try
         {
             phone.StartApp();
-            phone.Settle(0);
+            phone.Settle();
             var text = phone.TakeUnreturned() + phone.Screen();
             phone.AppendOutput(text);
         }
@@ -162,8 +162,8 @@ public sealed partial class Phone : IDisposable
             var line = (commandLine ?? "").Trim();
             if (line.Length == 0 || line.StartsWith('#'))
                 return "";
-            int minWait = Execute(line);
-            Settle(minWait);
+            Execute(line);
+            Settle();
             var text = TakeUnreturned() + Screen();
             AppendOutput(text);
             return text;
@@ -191,7 +191,7 @@ public sealed partial class Phone : IDisposable
     }
 
     /// <summary>Waits until the app is idle (see <see cref="QuietMs"/>, <see cref="MaxWaitMs"/>).</summary>
-    public void WaitIdle() => Settle(0);
+    public void WaitIdle() => Settle();
 
     /// <summary>
     /// Waits until the screen text satisfies <paramref name="condition"/> (e.g. a live update from
@@ -204,7 +204,7 @@ public sealed partial class Phone : IDisposable
         {
             if (condition(Screen()))
             {
-                Settle(0);
+                Settle();
                 return true;
             }
             if (sw.ElapsedMilliseconds > timeoutMs)
@@ -264,11 +264,13 @@ public sealed partial class Phone : IDisposable
         return s.Length > max ? s[..max] + "…" : s;
     }
 
-    void OnUnhandled(Exception e)
+    void OnUnhandled(Exception e) => Print(Unhandled(e));
+
+    static string Unhandled(Exception e)
     {
         if (e is TargetInvocationException { InnerException: { } inner })
             e = inner;
-        Print("!! unhandled " + e.GetType().FullName + ": " + OneLine(e.Message, 300) + " " + OneLine(FirstFrames(e), 300));
+        return "!! unhandled " + e.GetType().FullName + ": " + OneLine(e.Message, 300) + " " + OneLine(FirstFrames(e), 300);
     }
 
     static string FirstFrames(Exception e)
@@ -429,11 +431,9 @@ public sealed partial class Phone : IDisposable
 
     // ---- waiting until idle ----
 
-    void Settle(int minWaitMs)
+    void Settle()
     {
         var sw = Stopwatch.StartNew();
-        if (minWaitMs > 0)
-            Thread.Sleep(minWaitMs);
         string? last = null;
         long changedAt = sw.ElapsedMilliseconds, quietSince = changedAt;
         while (true)
@@ -489,7 +489,7 @@ public sealed partial class Phone : IDisposable
         return false;
     }
 
-    static readonly Dictionary<Type, FieldInfo[]> s_hubFields = new();
+    static readonly Dictionary<Type, FieldInfo[]> s_watchedFields = new();
 
     void CollectHubs(Session s)
     {
@@ -501,10 +501,11 @@ public sealed partial class Phone : IDisposable
         {
             var e = stack.Pop();
             foreach (var f in WatchedFields(e.GetType()))
-                if (f.GetValue(e) is SignalRHub hub)
-                    s.Hubs.Add(hub);
-                else if (f.GetValue(e) is System.Timers.Timer timer)
-                    s.Timers.Add(timer);
+                switch (f.GetValue(e))
+                {
+                    case SignalRHub hub: s.Hubs.Add(hub); break;
+                    case System.Timers.Timer timer: s.Timers.Add(timer); break;
+                }
             switch (e)
             {
                 case FlyoutPage fp:
@@ -538,15 +539,15 @@ public sealed partial class Phone : IDisposable
 
     static FieldInfo[] WatchedFields(Type t)
     {
-        lock (s_hubFields)
+        lock (s_watchedFields)
         {
-            if (!s_hubFields.TryGetValue(t, out var fields))
+            if (!s_watchedFields.TryGetValue(t, out var fields))
             {
                 var list = new List<FieldInfo>();
                 for (var type = t; type != null && type.Assembly == typeof(SignalRHub).Assembly; type = type.BaseType)
                     list.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .Where(f => f.FieldType == typeof(SignalRHub) || f.FieldType == typeof(System.Timers.Timer)));
-                s_hubFields[t] = fields = list.ToArray();
+                s_watchedFields[t] = fields = list.ToArray();
             }
             return fields;
         }
