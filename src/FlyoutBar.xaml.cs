@@ -28,9 +28,9 @@ namespace SelbeZo
             _signalRHub.Closed += _signalRHub_Closed;
         }
 
-        private async void _signalRHub_Closed(string obj)
+        private void _signalRHub_Closed(string obj)
         {
-            await DisplayAlert("Disconneted", obj, "Ok");
+            MainThread.BeginInvokeOnMainThread(async () => await DisplayAlert("Disconneted", obj, "Ok"));
         }
         /// <summary>
         /// Returns true unless the root page is a SaleBill with at least one item and the user

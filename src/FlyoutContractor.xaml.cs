@@ -33,6 +33,7 @@ namespace SelbeZo
 
         private void DashBoardTapped(object sender, TappedEventArgs e)
         {
+            Detail = new NavigationPage(new DashBoard() { _signalRHub = _signalRHub });
         }
         /// <summary>
         /// Builds a new PointHistory only when it is not already the root page. A repeat tap just

@@ -601,7 +601,6 @@ public partial class SaleBill : ContentPage
             return;
         }
         bill.Run = true;
-        bill.Rate = "500";
         // The 5 percent discount applies only while the coupon button still reads "Apply" and the
         // code matches exactly, including case.
         if(btnCouponApply.Text == "Apply" && txtCouponCode.Text == "SAVE5")

@@ -56,7 +56,7 @@ public partial class Trackorder : ContentPage
 
         // The page subscribes to live order updates for its whole life and never unsubscribes.
         // A pushed order is drawn on the tracking panel only when it is the order shown there.
-        _signalRHub.OnUpdateOrder += Updatestatus;
+        _signalRHub.OnUpdateOrder += ol => MainThread.BeginInvokeOnMainThread(() => Updatestatus(ol));
         btnTrack = new Command<Orderlist>(btnTrack_Clicked);
         // Bindings in the item template reach btnTrack through the CollectionView's
         // BindingContext, so the context must remain this page.

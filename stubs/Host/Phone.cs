@@ -297,6 +297,8 @@ public sealed partial class Phone : IDisposable
 
     Task<bool> OnAlert(Session session, Page page, AlertArguments args)
     {
+        if (!session.Ui.IsCurrent) // as on the phone, where a dialog may only be shown from the main thread
+            throw new InvalidOperationException("An alert may only be shown from the main thread.");
         var title = string.IsNullOrEmpty(args.Title) ? "" : args.Title + ": ";
         var buttons = args.Accept == null ? args.Cancel : args.Accept + "/" + args.Cancel;
         var text = title + OneLine(args.Message) + " [" + buttons + "]";

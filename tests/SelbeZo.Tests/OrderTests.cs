@@ -12,9 +12,10 @@ public class OrderTests : AppTest
         SignIn();
         Do("tap Place Order", "tap Browse", "item CategoryListView 1", "item CategoryListView 1", "item CategoryListView 1",
            "item UnitListView 2", "type BillView:1:ColorEntry Ivory", "type BillView:1:ColorChargeEntry 20", "item BillView 1 +");
-        Do("tap Add Item", "search ItemSearchBar putty", "item ItemView 1", "item UnitListView 1");
-        var screen = Do("tap Proceed");
-        Assert.Contains("Total: | 2,740.00", screen);
+        var screen = Do("tap Add Item", "search ItemSearchBar putty", "item ItemView 1", "item UnitListView 1");
+        Assert.Contains("Rate: | [RateEntry: 700.00]", screen.Split('\n').Single(l => l.Contains("Smooth Wall Putty")));
+        screen = Do("tap Proceed");
+        Assert.Contains("Total: | 2,940.00", screen);
         Do("type txtCouponCode SAVE5", "tap Apply", "tap Select Site", "item SiteListView 1 Use");
         Assert.Contains("Silk Touch Interior Emulsion | x 2 | 2240.00", Do("tap Preview"));
         Do("tap btnPreviewBack");
@@ -23,9 +24,10 @@ public class OrderTests : AppTest
         Assert.Contains("ALERT Successfull.: 2007", screen);
 
         var order = Store.Orders.Single(o => o.Id == 2007);
-        Assert.Equal(("9876543210", 1, "2603.00", "137.00"), (order.Mob, order.SiteId, order.Bill.NetAmt, order.Bill.Totdis));
+        Assert.Equal(("9876543210", 1, "2793.00", "147.00"), (order.Mob, order.SiteId, order.Bill.NetAmt, order.Bill.Totdis));
         Assert.Equal(new[] { "1002", "1006" }, order.Lines.Select(l => l.Id));
         Assert.Equal(("Ivory", "2", "1120.00", "2240.00"), (order.Lines[0].Color, order.Lines[0].Quantity, order.Lines[0].Rate, order.Lines[0].Amount));
+        Assert.Equal(("700.00", "700.00"), (order.Lines[1].Rate, order.Lines[1].Amount));
     }
 
     [Fact]

@@ -18,6 +18,9 @@ public class WalletTests : AppTest
         Assert.Contains("HistoryView: 60 items", screen);
         Assert.Contains("SCH-05 | ", screen);
         Assert.DoesNotContain("25426", screen);
+        screen = Do("tap Dashboard");
+        Assert.Contains("== DashBoard \"DashBoard\"  (in FlyoutContractor)", screen);
+        Assert.Contains("OrderListView: 3 items", Do("tap Track Order"));
     }
 
     [Fact]
