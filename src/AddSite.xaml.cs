@@ -94,9 +94,8 @@ public partial class AddSite: ContentView
             await Application.Current.MainPage.DisplayAlert("Error", wx.ToString(), "OK");
             return;
         }
-        // The server reports a failed area lookup with -1 as the first point's latitude. This is
-        // checked only when more than one point comes back.
-        if(ap.Count > 1)
+        // The server reports a failed area lookup with -1 as the first point's latitude.
+        if(ap.Count > 0)
         {
             if (ap.First().Lat == -1)
             {
@@ -155,8 +154,7 @@ public partial class AddSite: ContentView
     {
         // The server signals failure with this sentinel latitude and puts the error text in Gname.
         int calcError = 400;
-        // Every failure path returns 0, so a site can be saved with distance 0 when the lookup
-        // fails.
+        // Every failure path shows its alert and returns -1, so the save stops there.
         var minDist = 0;
         var ts = new Model.Tabsite();
         try
@@ -166,21 +164,21 @@ public partial class AddSite: ContentView
         catch (Exception wx)
         {
             await Application.Current.MainPage.DisplayAlert("Error", wx.ToString(), "OK");
-            return minDist;
+            return -1;
         }
-        // A sentinel reply carries no depot, so the distance falls back to 0.
+        // A sentinel reply carries no depot, so there is no distance.
         if (ts.Latitude == calcError)
         {
             await Application.Current.MainPage.DisplayAlert("Server Error", ts.Gname, "OK");
-            return minDist;
+            return -1;
         }
         double lat1, lon1;
         lat1 = double.Parse(ts.Latitude.ToString());
         lon1 = double.Parse(ts.Longitude.ToString());
         // editTS keeps the nearest depot's Gid and Gname, and the save copies them into the site
         // record. Because of this, GetDistance must run before the Tabsite is built in
-        // btnAddSite_Clicked.
-        editTS = new Model.Tabsite();
+        // btnAddSite_Clicked. An edited site's Id, kept in editTS, stays.
+        editTS ??= new Model.Tabsite();
         editTS.Gid = ts.Gid;
         editTS.Gname = ts.Gname;
         var rs = new Model.Result();
@@ -191,12 +189,12 @@ public partial class AddSite: ContentView
         catch (Exception wx)
         {
             await Application.Current.MainPage.DisplayAlert("Error", wx.ToString(), "OK");
-            return minDist;
+            return -1;
         }
         if(rs.Code != 200)
         {
             await Application.Current.MainPage.DisplayAlert("Server Error", rs.Msg, "OK");
-            return minDist;
+            return -1;
         }
         var ApiKey = rs.Msg;
         var channelTarget = "routes.googleapis.com";
@@ -212,7 +210,7 @@ public partial class AddSite: ContentView
                 metadata.Add("X-Goog-Fieldmask", "*");
                 return Task.CompletedTask;
             });
-            var channel = Grpc.Net.Client.GrpcChannel.ForAddress($"https://{channelTarget}", new Grpc.Net.Client.GrpcChannelOptions { Credentials = Grpc.Core.ChannelCredentials.Create(channelCredentials, callCredentials) });
+            using var channel = Grpc.Net.Client.GrpcChannel.ForAddress($"https://{channelTarget}", new Grpc.Net.Client.GrpcChannelOptions { Credentials = Grpc.Core.ChannelCredentials.Create(channelCredentials, callCredentials) });
             var client = new RoutesClientImpl(new Google.Maps.Routing.V2.Routes.RoutesClient(channel), RoutesSettings.GetDefault(), null);
             var request = new ComputeRoutesRequest
             {
@@ -245,7 +243,7 @@ public partial class AddSite: ContentView
         catch (Exception wx)
         {
             await Application.Current.MainPage.DisplayAlert("Error", "Failed to fetch directions: " + wx.Message, "OK");
-            return minDist;
+            return -1;
         }
     }
     async Task GetCurrentLocationAsync()
@@ -307,9 +305,11 @@ public partial class AddSite: ContentView
             await Application.Current.MainPage.DisplayAlert("Error", "Location services are not enabled. Please turn on location.", "OK");
 
             // Redirect the user to the device's location settings
+#if ANDROID
             var intent = new Android.Content.Intent(Android.Provider.Settings.ActionLocationSourceSettings);
             intent.AddFlags(Android.Content.ActivityFlags.NewTask);
             Android.App.Application.Context.StartActivity(intent);
+#endif
         }
         catch (PermissionException)
         {
@@ -321,13 +321,13 @@ public partial class AddSite: ContentView
         }
     }
     /// <summary>
-    /// Needs polygonVertices from DrawPolygonOnMap. The polygon is treated as flat
-    /// latitude/longitude, which is enough for a local area.
+    /// Needs polygonVertices from DrawPolygonOnMap; until the area has loaded no point is inside.
+    /// The polygon is treated as flat latitude/longitude, which is enough for a local area.
     /// </summary>
     private bool IsLocationInsidePolygon(double latitude, double longitude)
     {
         bool inside = false;
-        int vertexCount = polygonVertices.Count;
+        int vertexCount = polygonVertices?.Count ?? 0;
         // j starts at the last vertex, so the closing edge from the last point back to the first
         // is also tested.
         for (int i = 0, j = vertexCount - 1; i < vertexCount; j = i++)
@@ -408,10 +408,9 @@ public partial class AddSite: ContentView
             Load = false;
             return;
         }
-        // In edit mode the site id is kept in editTS.Gid until the save reads it; GetDistance then
-        // replaces editTS with the depot's id.
+        // In edit mode the site id is kept in editTS.Id; GetDistance adds the depot's Gid and Gname.
         editTS = new Model.Tabsite();
-        editTS.Gid = list.Siteid;
+        editTS.Id = list.Siteid;
         txtCust.Text = ts.Name;
         txtMob1.Text = ts.Mob1;
         txtMob2.Text = ts.Mob2;
@@ -454,11 +453,15 @@ public partial class AddSite: ContentView
         var rs = new Model.Result();
         try
         {
-            int siteId = edit ? editTS.Gid : 0;
             var distance = await GetDistance(latitude, longitude);
+            if (distance < 0)
+            {
+                Load = false;
+                return;
+            }
             var ts = new Model.Tabsite
             {
-                Id = siteId,
+                Id = edit ? editTS.Id : 0,
                 Date = System.DateTime.Now.ToString("dd-MMM-yyyy").ToUpper(),
                 Mob = _signalRHub._userId.Mob,
                 Name = txtCust.Text,

@@ -57,7 +57,9 @@ namespace SelbeZo
         private void CloseApplication()
         {
             // Terminate the application
+#if ANDROID
             Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+#endif
         }
         private async void StartImageSlideshow()
         {

@@ -106,7 +106,7 @@ public partial class MainPage : ContentPage
             return;
         }
 
-        if (!mob.Any(char.IsDigit))
+        if (!mob.Any(char.IsDigit) || mob.Any(char.IsLetter))
         {
             await DisplayAlert("Warning", "Please Enter Correct Mobile Number", "Ok");
             return;
@@ -118,7 +118,16 @@ public partial class MainPage : ContentPage
             return;
         }
 
-        var user = await _signalRHub.GetUser(mob);
+        var user = new Model.UserId();
+        try
+        {
+            user = await _signalRHub.GetUser(mob, pw);
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Warning", ex.ToString(), "Ok");
+            return;
+        }
 
         if (user.Id == "")
         {
@@ -126,6 +135,7 @@ public partial class MainPage : ContentPage
             return;
         }
 
+        // The server sends the stored password back only to a caller who gave it.
         if (user.Password == pw)
         {
             await SecureStorage.SetAsync("username", mob);

@@ -155,7 +155,7 @@ public partial class SaleBill : ContentPage
 	}
 	private void btnAddQty_Clicked(object sender, EventArgs e)
 	{
-		var parent = (sender as Entry)?.Parent;
+		var parent = (sender as Button)?.Parent;
 		if (parent != null)
 		{
 			var pnl_soni = parent.FindByName<Entry>("txtQty");
@@ -175,7 +175,7 @@ public partial class SaleBill : ContentPage
 	}
 	private void btnSubtractQty_Clicked(object sender, EventArgs e)
 	{
-		var parent = (sender as Entry)?.Parent;
+		var parent = (sender as Button)?.Parent;
 		if (parent != null)
 		{
 			var pnl_soni = parent.FindByName<Entry>("txtQty");

@@ -181,9 +181,6 @@ public partial class SaleBill : ContentPage
         Freight = decimal.Zero;
         Categorylist = new ObservableCollection<CategoryList>();
         Unitlist = new ObservableCollection<UnitCon>();
-        // This subscribes to a static event, so every SaleBillItem amount change on any instance
-        // recalculates this page's total. The handler is never detached here.
-        SaleBillItem.AmountChanged += UpdateTotalAmount;
         // This copies the empty ItemsList as it is now. The filtered list is filled later by
         // RefreshItems and the search.
         FilteredItemsList = new ObservableCollection<Itemlist>(ItemsList);
@@ -207,6 +204,20 @@ public partial class SaleBill : ContentPage
         Load = false;
     }
 
+    // The amount event is static, so the page listens only while it is shown: a closed page is
+    // not kept alive by it, and lines of other pages do not recalculate this page's total.
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        SaleBillItem.AmountChanged += UpdateTotalAmount;
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        SaleBillItem.AmountChanged -= UpdateTotalAmount;
+    }
+
     protected override bool OnBackButtonPressed()
     {
         MainThread.BeginInvokeOnMainThread(async () =>
@@ -223,7 +234,9 @@ public partial class SaleBill : ContentPage
 
     private void CloseApplication()
     {
+#if ANDROID
         Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+#endif
     }
 
     private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -432,9 +445,7 @@ public partial class SaleBill : ContentPage
         {
             Items.Remove(item);
         }
-        // Count is decremented even when item is null and nothing was removed. Count is never
-        // incremented here, so it can go below zero.
-        Count--;
+        Count = Items.Count;
         UpdateTotalAmount();
     }
 
@@ -608,6 +619,7 @@ public partial class SaleBill : ContentPage
         else
             bill.Disper = "0";
         Items.Add(bill);
+        Count = Items.Count;
         // The total is recomputed right after the add, and the collection change has already
         // renumbered the serial labels.
         UpdateTotalAmount();

@@ -83,11 +83,15 @@ public partial class SaleBillView : ContentView
         // Cleared before the await, so a failed or error load leaves the list empty rather than
         // showing the previous bill.
         Items.Clear();
+        Orderid = orderid;
 
         List<Model.SaleBillItem2> _res = new List<SaleBillItem2>();
         try
         {
             _res = await _signalRHub.GetSaleBill(orderid);
+            // A reply for an order that another call has replaced since is dropped.
+            if (orderid != Orderid)
+                return;
         }
         catch (Exception ex)
         {

@@ -50,9 +50,10 @@ public class SignalRHub
             login(s1);
         });
 
+        // Pushes arrive off the main thread; subscribers repaint views, so they are told on it.
         _hubConnection.On<Orderlist>("Updateorder", (ol) =>
         {
-            OnUpdateOrder?.Invoke(ol);
+            MainThread.BeginInvokeOnMainThread(() => OnUpdateOrder?.Invoke(ol));
         });
 
         try
@@ -89,7 +90,10 @@ public class SignalRHub
         {
             try
             {
-                await _hubConnection.StartAsync();
+                if (_hubConnection == null)
+                    await InitializeAsync();
+                else
+                    await _hubConnection.StartAsync();
             }
             catch (Exception ex)
             {
@@ -98,10 +102,13 @@ public class SignalRHub
         }
     }
 
-    public async Task<UserId> GetUser(string UserId)
+    /// <summary>
+    /// The server checks the password; it sends the stored one back only to a caller who gave it.
+    /// </summary>
+    public async Task<UserId> GetUser(string UserId, string Password)
     {
         await CheckConnection();
-        return await _hubConnection.InvokeAsync<UserId>("GetUser", UserId);
+        return await _hubConnection.InvokeAsync<UserId>("GetUser", UserId, Password);
     }
 
     public async void Updateuser()

@@ -54,14 +54,24 @@ public partial class Trackorder : ContentPage
         _signalRHub = signalRHub;
 		OrderList = new ObservableCollection<Orderlist>();
 
-        // The page subscribes to live order updates for its whole life and never unsubscribes.
-        // A pushed order is drawn on the tracking panel only when it is the order shown there.
-        _signalRHub.OnUpdateOrder += ol => MainThread.BeginInvokeOnMainThread(() => Updatestatus(ol));
         btnTrack = new Command<Orderlist>(btnTrack_Clicked);
         // Bindings in the item template reach btnTrack through the CollectionView's
         // BindingContext, so the context must remain this page.
         this.BindingContext = this;
         Refresh();
+    }
+    // The page hears live order updates while it is shown, so a closed page is not kept alive by
+    // the shared hub. A pushed order is drawn on the tracking panel only when it is the order shown
+    // there.
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        _signalRHub.OnUpdateOrder += Updatestatus;
+    }
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        _signalRHub.OnUpdateOrder -= Updatestatus;
     }
     private async void btnTrack_Clicked(Orderlist ol)
     {

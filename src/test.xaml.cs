@@ -51,9 +51,8 @@ public partial class test : ContentPage
     private void btnBack_Clicked(object sender, EventArgs e)
     {}
 
-    private async void txtCPw_TextChanged(object sender, TextChangedEventArgs e)
+    private void txtCPw_TextChanged(object sender, TextChangedEventArgs e)
     {
-        await DisplayAlert("test", this.Cpw, "ok");
         // With no password yet, the confirmation is cleared and the placeholder asks for the
         // password first.
         if (string.IsNullOrEmpty(Pw))

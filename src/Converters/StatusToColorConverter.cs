@@ -18,9 +18,8 @@ namespace SelbeZo.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Returns true only for "#ccffdd", which Convert never produces, so a colour from
-            // Convert maps back to false.
-            return value is Color color && color == Color.FromArgb("#ccffdd");
+            // The light green that Convert gives for true maps back to true.
+            return value is Color color && color.Equals(Color.FromArgb("#e6fce8"));
         }
     }
     /// <summary>

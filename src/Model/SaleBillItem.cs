@@ -3,8 +3,8 @@ using System.ComponentModel;
 namespace SelbeZo.Model
 {
     /// <summary>
-    /// Editable bill line whose setters chain recalculations: Rate feeds Amount, Disper feeds
-    /// Rate2, and Rate2 feeds Amount2.
+    /// Editable bill line whose setters chain recalculations: Rate feeds Amount and Rate2, Disper
+    /// feeds Rate2, and Rate2 feeds Amount2.
     /// </summary>
     public class SaleBillItem : INotifyPropertyChanged
     {
@@ -183,6 +183,8 @@ namespace SelbeZo.Model
                     _rate = value;
                     OnPropertyChanged(nameof(Rate));
                     UpdateAmount();
+                    // The discount percentage follows the new rate into Rate2 and Disperval.
+                    UpdateRate2();
                 }
             }
         }
@@ -208,7 +210,7 @@ namespace SelbeZo.Model
                     _disper = value;
                     OnPropertyChanged(nameof(Disper));
                     // Changing the percentage recomputes Rate2 and Disperval from the current
-                    // Rate.
+                    // Rate, as changing Rate does.
                     UpdateRate2();
                 }
             }

@@ -71,6 +71,7 @@ public sealed partial class Phone : IDisposable
         if (hubUrl != null)
             Environment.SetEnvironmentVariable("ORDERHUB_URL", hubUrl);
         var phone = new Phone(PhoneCulture());
+        PhoneEssentials.Connectivity.Online = true;                 // a new phone starts on the network
         Phone? previous;
         lock (s_oneAtATime)
         {

@@ -16,12 +16,14 @@ public class ChatHub(Store store) : Hub
     }
 
     // ---- users ----
-    public UserId GetUser(string mob)
+    // The password is checked here: a wrong one gets no profile and no stored password back.
+    public UserId GetUser(string mob, string pw)
     {
         lock (store.Sync)
         {
             var u = store.Users.FirstOrDefault(x => x.Mob == mob);
             if (u == null) return new UserId { Id = "", Mob = mob, UserName = "User Not Registered. Please Sign Up." };
+            if (u.Password != pw) return new UserId { Id = u.Id, Mob = u.Mob, Password = "" };
             return new UserId { Id = u.Id, Mob = u.Mob, UserType = u.UserType, UserTypId = u.UserTypId, UserName = u.UserName,
                 Password = u.Password, District = u.District, Lat = u.Lat, Long = u.Long };
         }

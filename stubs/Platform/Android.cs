@@ -54,6 +54,15 @@ namespace Android.Provider
     }
 }
 
+namespace Android.Widget
+{
+    // An entry's platform view; the phone stand-in gives views none, and has no text selection.
+    public class EditText
+    {
+        public void SelectAll() { }
+    }
+}
+
 namespace _Microsoft.Android.Resource.Designer
 {
     // Stand-in for the base class that the Android build generates for Resource.Designer.cs.

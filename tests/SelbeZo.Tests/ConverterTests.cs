@@ -46,6 +46,6 @@ public class ConverterTests
         Assert.Equal(Colors.Green, Convert(new BoolToColorConverterDark(), true));
         Assert.Equal(Colors.Red, Convert(new BoolToColorConverterDark(), 3));
         Assert.Equal(true, new BoolToColorConverterDark().ConvertBack(Colors.Green, typeof(bool), null, CultureInfo.InvariantCulture));
-        Assert.Equal(false, new BoolToColorConverter().ConvertBack(Color.FromArgb("#e6fce8"), typeof(bool), null, CultureInfo.InvariantCulture));
+        Assert.Equal(true, new BoolToColorConverter().ConvertBack(Color.FromArgb("#e6fce8"), typeof(bool), null, CultureInfo.InvariantCulture));
     }
 }

@@ -50,16 +50,30 @@ public class CustomerTests : AppTest
         Assert.Equal(5, Store.Sites.Count);
     }
 
+    [Theory]
+    [InlineData("area", "ALERT Alert!: Selected Location is Outside of Permitted Area.")]
+    [InlineData("depots", "ALERT Server Error: No Depot Found in District Nagpur.")]
+    public void WithoutTheAreaOrADepotNothingIsSaved(string missing, string alert)
+    {
+        lock (Store.Sync)
+            if (missing == "area") Store.Areas.Clear(); else Store.Depots.Clear();
+        SignIn();
+        Do("tap Add Customer", "item HistoryView 2 Edit", "type txtCust Gupta Villa Annex", "tap Proceed");
+        Assert.Contains(alert, Do("tap btnAddSite"));
+        Assert.Equal("Gupta Villa", Store.Sites.Single(s => s.Id == 2).Name);
+    }
+
     [Fact]
     public void EditingASiteUpdatesIt()
     {
         SignIn();
         Do("tap Add Customer");
-        var screen = Do("item HistoryView 1 Edit");
-        Assert.Contains("[txtCust: Sharma Residence]", screen);
-        Do("type txtCust Sharma Residence Annex", "tap Proceed");
+        var screen = Do("item HistoryView 2 Edit");
+        Assert.Contains("[txtCust: Gupta Villa]", screen);
+        Do("type txtCust Gupta Villa Annex", "tap Proceed");
         Assert.Contains("ALERT Successfull.", Do("tap btnAddSite"));
-        Assert.Equal("Sharma Residence Annex", Store.Sites.Single(s => s.Id == 1).Name);
+        Assert.Contains("ALERT Successfull.", Do("tap btnAddSite"));      // saved again: still this site
+        Assert.Equal(new[] { "Sharma Residence", "Gupta Villa Annex" }, Store.Sites.Where(s => s.Id <= 2).OrderBy(s => s.Id).Select(s => s.Name));
         Assert.Equal(4, Store.Sites.Count);
     }
 }

@@ -96,9 +96,14 @@ public class OrderTests : AppTest
     public void BackOnTheOrderPageAsksThenGoesBack()
     {
         SignIn();
+        int listeners = AmountListeners();
         Do("tap Place Order");
         var screen = Do("back");
         Assert.Contains("Back: Do you want to go back?", screen);
         Assert.Contains("== DashBoard", Do("yes"));
+        Assert.Equal(listeners, AmountListeners());                       // the closed page is let go
     }
+
+    static int AmountListeners() => (typeof(SelbeZo.Model.SaleBillItem).GetField("AmountChanged",
+        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null) as Delegate)?.GetInvocationList().Length ?? 0;
 }

@@ -61,6 +61,10 @@ public class SaleBillItemTests
         Assert.Equal("200", line.Rate2);
         Assert.Equal("0.00", line.Disperval);
         Assert.Equal("600.00", line.Amount2);
+
+        line.Disper = "10";
+        line.Rate = "300";                                                 // the discount follows a new rate
+        Assert.Equal(("270.00", "30.00", "810.00"), (line.Rate2, line.Disperval, line.Amount2));
     }
 
     [Fact]

@@ -29,6 +29,24 @@ public class SignInTests : AppTest
         Assert.Contains("[ ] chkRemember", screen);
     }
 
+    [Fact]
+    public async Task AWrongPasswordGetsNoStoredPasswordBack()
+    {
+        var hub = new SignalRHub { _userId = new Model.UserId { Mob = "" } };
+        await hub.InitializeAsync();
+        var user = await hub.GetUser("9876543210", "paint12");
+        await hub._hubConnection.StopAsync();
+        Assert.Equal("", user.Password);
+    }
+
+    [Fact]
+    public void SignInOfflineWarnsAndStays()
+    {
+        var screen = Do("offline", "type txtMob 9876543210", "type txtPw paint123", "tap Log In");
+        Assert.Contains("ALERT Warning: SelbeZo.Behaviors.InternetConnectivityException: No internet connection available.", screen);
+        Assert.Contains("== MainPage", screen);
+    }
+
     [Theory]
     [InlineData("", "paint123", "ALERT Warning: Please Enter Correct Mobile Number")]
     [InlineData("mobile", "paint123", "ALERT Warning: Please Enter Correct Mobile Number")]
