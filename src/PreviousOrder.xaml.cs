@@ -41,7 +41,6 @@ public partial class PreviousOrder : ContentPage
     {
         pnlSaleBill.IsVisible = true;
         pnlPreOrder.IsVisible = false;
-        Cvsalebill.Orderid = ol.Orderid.ToString();
         Cvsalebill.Sitename = ol.Sitename;
         Cvsalebill.Amount = ol.Amount;
         Cvsalebill.LoadBill(ol.Orderid.ToString());

@@ -242,6 +242,7 @@ public partial class SaleBill : ContentPage
     private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         UpdateSerialNumbers();
+        Count = Items.Count;
     }
 
     private void UpdateSerialNumbers()
@@ -445,7 +446,6 @@ public partial class SaleBill : ContentPage
         {
             Items.Remove(item);
         }
-        Count = Items.Count;
         UpdateTotalAmount();
     }
 
@@ -619,7 +619,6 @@ public partial class SaleBill : ContentPage
         else
             bill.Disper = "0";
         Items.Add(bill);
-        Count = Items.Count;
         // The total is recomputed right after the add, and the collection change has already
         // renumbered the serial labels.
         UpdateTotalAmount();
