@@ -22,7 +22,7 @@ namespace SelbeZo
         /// Reads the user name from the hub, so the hub and its _userId must be set before this is
         /// called.
         /// </summary>
-        public void con()
+        public void AttachHub()
         {
             txtName.Text = _signalRHub._userId.UserName;
             _signalRHub.Closed += _signalRHub_Closed;
@@ -126,17 +126,17 @@ namespace SelbeZo
         /// </summary>
         private void WalletTapped(object sender, TappedEventArgs e)
         {
-            var flyoutBar = new FlyoutContractor()
+            var flyoutContractor = new FlyoutContractor()
             {
                 _signalRHub = _signalRHub,
             };
             var dashboard = new DashBoard();
             dashboard._signalRHub = this._signalRHub;
-            flyoutBar._signalRHub = this._signalRHub;
-            // Must follow the hub assignment, because con reads the user name from the hub.
-            flyoutBar.con();
-            flyoutBar.Detail = new NavigationPage(dashboard);
-            Application.Current.MainPage = flyoutBar;
+            flyoutContractor._signalRHub = this._signalRHub;
+            // Must follow the hub assignment, because AttachHub reads the user name from the hub.
+            flyoutContractor.AttachHub();
+            flyoutContractor.Detail = new NavigationPage(dashboard);
+            Application.Current.MainPage = flyoutContractor;
         }
         private async void AboutusTapped(object sender, TappedEventArgs e)
         {

@@ -78,12 +78,12 @@ namespace SelbeZo
             var dashboard = new DashBoard();
             dashboard._signalRHub = this._signalRHub;
             flyoutBar._signalRHub = this._signalRHub;
-            flyoutBar.con();
+            flyoutBar.AttachHub();
             flyoutBar.Detail = new NavigationPage(dashboard);
             Application.Current.MainPage = flyoutBar;
 
         }
-        public void con()
+        public void AttachHub()
         {
             txtName.Text = _signalRHub._userId.UserName;
         }

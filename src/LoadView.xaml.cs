@@ -55,11 +55,11 @@ namespace SelbeZo
                 control.cancellationTokenSource?.Cancel();
             }
         }
-        public void GetLoadtext(string text)
+        public void SetLoadText(string text)
         {
             txtLoad.Text = text;
         }
-        public void GetBackcolor(Color c)
+        public void SetBackColor(Color c)
         {
             BackGrid.BackgroundColor = c;
         }

@@ -57,8 +57,8 @@ public partial class MainPage : ContentPage
         InitializeComponent();
         BindingContext = this;
         Getcredential();
-        CvLoadView.GetLoadtext("Connecting...");
-        CvLoadView.GetBackcolor(Color.FromArgb("#80FFFFFF"));
+        CvLoadView.SetLoadText("Connecting...");
+        CvLoadView.SetBackColor(Color.FromArgb("#80FFFFFF"));
 
         _signalRHub._userId = new Model.UserId
         {
@@ -177,7 +177,7 @@ public partial class MainPage : ContentPage
 
         flyoutBar._signalRHub = _signalRHub;
         flyoutBar.Detail = new NavigationPage(dashBoard);
-        flyoutBar.con();
+        flyoutBar.AttachHub();
         App.Current.MainPage = flyoutBar;
     }
 

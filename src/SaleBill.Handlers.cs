@@ -158,18 +158,18 @@ public partial class SaleBill : ContentPage
 		var parent = (sender as Button)?.Parent;
 		if (parent != null)
 		{
-			var pnl_soni = parent.FindByName<Entry>("txtQty");
-			if (pnl_soni != null)
+			var qtyEntry = parent.FindByName<Entry>("txtQty");
+			if (qtyEntry != null)
 			{
 				decimal val = 0;
-				if (!string.IsNullOrWhiteSpace(pnl_soni.Text))
+				if (!string.IsNullOrWhiteSpace(qtyEntry.Text))
 				{
 					// An empty box counts as 0, so the first press gives 1. Non-numeric text makes
 					// decimal.Parse throw.
-					val = decimal.Parse(pnl_soni.Text) + decimal.One;
+					val = decimal.Parse(qtyEntry.Text) + decimal.One;
 				}
-				pnl_soni.Text = val.ToString();
-				pnl_soni.Focus();
+				qtyEntry.Text = val.ToString();
+				qtyEntry.Focus();
 			}
 		}
 	}
@@ -178,20 +178,20 @@ public partial class SaleBill : ContentPage
 		var parent = (sender as Button)?.Parent;
 		if (parent != null)
 		{
-			var pnl_soni = parent.FindByName<Entry>("txtQty");
-			if (pnl_soni != null)
+			var qtyEntry = parent.FindByName<Entry>("txtQty");
+			if (qtyEntry != null)
 			{
 				decimal val = 0;
-				if (!string.IsNullOrWhiteSpace(pnl_soni.Text))
+				if (!string.IsNullOrWhiteSpace(qtyEntry.Text))
 				{
-					val = decimal.Parse(pnl_soni.Text);
+					val = decimal.Parse(qtyEntry.Text);
 					if (val > decimal.One)
 					{
 						val -= decimal.One;
 					}
-					pnl_soni.Text = val.ToString();
+					qtyEntry.Text = val.ToString();
 				}
-				pnl_soni.Focus();
+				qtyEntry.Focus();
 			}
 		}
 	}

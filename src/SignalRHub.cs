@@ -105,10 +105,10 @@ public class SignalRHub
     /// <summary>
     /// The server checks the password; it sends the stored one back only to a caller who gave it.
     /// </summary>
-    public async Task<UserId> GetUser(string UserId, string Password)
+    public async Task<UserId> GetUser(string mob, string password)
     {
         await CheckConnection();
-        return await _hubConnection.InvokeAsync<UserId>("GetUser", UserId, Password);
+        return await _hubConnection.InvokeAsync<UserId>("GetUser", mob, password);
     }
 
     public async void Updateuser()
