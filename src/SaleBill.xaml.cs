@@ -335,13 +335,10 @@ public partial class SaleBill : ContentPage
                         }
                         // Scrolling to index 1 and then back to 0 moves the list to the top of the
                         // new results. This only happens when more than one item matched.
-                        int t = 0;
                         if (FilteredItemsList.Count > 1)
                         {
-                            t = t + 1;
-                            ItemView.ScrollTo(t);
-                            t = t - 1;
-                            ItemView.ScrollTo(t);
+                            ItemView.ScrollTo(1);
+                            ItemView.ScrollTo(0);
                         }
                     });
                 });
@@ -516,7 +513,7 @@ public partial class SaleBill : ContentPage
 
     private void btnItemRefresh_Clicked(object sender, EventArgs e)
     {
-        var task = Task.Run(() =>
+        Task.Run(() =>
         {
             Dispatcher.Dispatch(async () =>
             {

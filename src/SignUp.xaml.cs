@@ -186,7 +186,6 @@ public partial class SignUp : ContentPage
 
     private async void pkDis_SelectedIndexChanged(object sender, EventArgs e)
     {
-        String cddis = (String)((Picker)sender).SelectedItem;
     }
 
     public async System.Threading.Tasks.Task RefreshAct()
@@ -206,7 +205,7 @@ public partial class SignUp : ContentPage
         pkDis.Items.Clear();
         foreach (String di in dis)
         {
-            pkDis.Items.Add(di.ToString());
+            pkDis.Items.Add(di);
         }
     }
 }

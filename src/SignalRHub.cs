@@ -203,13 +203,13 @@ public class SignalRHub
     public async Task<Result> SignUp(UserId ud)
     {
         await CheckConnection();
-        return await _hubConnection!.InvokeAsync<Result>("SignUp", ud);
+        return await _hubConnection.InvokeAsync<Result>("SignUp", ud);
     }
 
     public async Task<Result> SaveBill(List<SaleBillItem> billlist, BillDetail bd)
     {
         await CheckConnection();
-        return await _hubConnection!.InvokeAsync<Result>("SaveBill", billlist,bd);
+        return await _hubConnection.InvokeAsync<Result>("SaveBill", billlist,bd);
     }
 
     public async Task<Result> GetMapAPIKey()
@@ -225,7 +225,7 @@ public class SignalRHub
     public async Task<Result> SaveSite(Tabsite ts)
     {
         await CheckConnection();
-        return await _hubConnection!.InvokeAsync<Result>("SaveSite", ts);
+        return await _hubConnection.InvokeAsync<Result>("SaveSite", ts);
     }
     public async Task<List<SiteList>> GetSiteList(string mob, string typ)
     {
