@@ -139,6 +139,7 @@ public partial class SignUp : ContentPage
             MainPage mp = new MainPage();
             mp._signalRHub = _signalRHub;
             await Navigation.PushAsync(mp);
+            mp.Load = false;
         }
     }
 

@@ -30,6 +30,14 @@ public class SignUpTests : AppTest
     }
 
     [Fact]
+    public void BackFromSignUpLeadsToASignInThatWorks()
+    {
+        Do("tap btnSignUp", "tap btnBack");
+        Assert.Contains("== MainPage", Do("yes"));
+        Assert.Contains("FlyoutBar", SignIn());
+    }
+
+    [Fact]
     public void SignUpWarnsUntilTheFormIsComplete()
     {
         Do("tap btnSignUp");
