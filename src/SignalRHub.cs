@@ -86,7 +86,7 @@ public class SignalRHub
         {
             throw new InternetConnectivityException();
         }
-        if (_hubConnection == null || _hubConnection.State != HubConnectionState.Connected)
+        if (_hubConnection == null || (_hubConnection.State != HubConnectionState.Connecting && _hubConnection.State != HubConnectionState.Connected))
         {
             try
             {

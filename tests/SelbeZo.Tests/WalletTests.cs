@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace SelbeZo.Tests;
@@ -39,9 +40,15 @@ public class WalletTests : AppTest
     {
         SignIn();
         Do("tap Wallet");
+        var hub = ((FlyoutContractor)Phone.App!.Windows[0].Page!)._signalRHub;
         await Post("/shutdown");
         Phone.WaitIdle();
+        // The push is handled off the UI thread, so the phone can look idle before the connection stops.
+        Assert.True(SpinWait.SpinUntil(() => hub._hubConnection.State == HubConnectionState.Disconnected, 10000));
         Assert.Contains("| Connected |", Do("tap txtConnection"));
         Assert.Contains("OrderListView: 3 items", Do("tap Back to Bill", "tap Track Order"));
+        Assert.DoesNotContain(Phone.Log, line => line.StartsWith("!! unhandled"));
+        lock (Store.Sync)
+            Assert.Equal(2, Store.Connections.Count); // the sign-in's connection id, then the reconnect's
     }
 }
